@@ -1,0 +1,1 @@
+<%@ WebService Language="C#" CodeBehind="ZALREREXNorhwindDataService.asmx.cs" Class="RalvaLio.ZALREREXNorhwindDataService" %>
