@@ -98,7 +98,7 @@ def run(kind, data):
 
 class Session(socketserver.StreamRequestHandler):
     def receive(self):
-        kind, data = None, b""
+        data = b""
         while True:
             header = self.rfile.read(8)
             if len(header) < 8:
