@@ -84,6 +84,7 @@ namespace RalvaLio
 		[WebMethod]
 		public Customer GetCustomer(Customer_ID objCustomerID)
 		{
+			SqlConnection myConnection = null;
 			try
 			{
 				Customer objCustomer = null;
@@ -92,7 +93,7 @@ namespace RalvaLio
 				Customers objCustomers = new Customers();
 				// The connection string is read from the DBConnectionString entry in the
 				// application settings on every call.
-				SqlConnection myConnection = new SqlConnection(
+				myConnection = new SqlConnection(
 					System.Configuration.ConfigurationSettings.AppSettings["DBConnectionString"]);
 			
 				String strSQL = "SELECT * FROM CUSTOMERS WHERE CUSTOMERID = @CustomerID";
@@ -117,7 +118,7 @@ namespace RalvaLio
 						// Columns are read by position from SELECT *, so this mapping depends on
 						// the table's column order: 0-3 are ID, company, contact and title, 5 is
 						// city and 9 is phone. A NULL in any of these makes the cast throw, and
-						// the catch below then returns null.
+						// the catch below passes the error on.
 						objCustomer.CustomerID   = (string) dr[0];
 						objCustomer.CompanyName  = (string) dr[1];
 						objCustomer.ContactName  = (string) dr[2];
@@ -136,9 +137,11 @@ namespace RalvaLio
 			}
  			catch(Exception e)
 			{
-				// The caller cannot tell a lookup failure from a missing customer, since both give
-				// null.
-				return	null;
+				// The connection is released and the error passed on as a SOAP fault, so the caller
+				// can tell a lookup failure from a missing customer, which gives null.
+				if(myConnection != null)
+					myConnection.Dispose();
+				throw;
 			}
 		}
 		#endregion
@@ -154,12 +157,13 @@ namespace RalvaLio
 		[return: XmlArray(ElementName="Customers", Namespace="Customer-Data")]
 		public Customers GetCustomers()
 		{
+			SqlConnection myConnection = null;
 			try
 			{
 				Customers objCustomers = new Customers();
 
 				// Get the DB Connection
-				SqlConnection myConnection = new SqlConnection(
+				myConnection = new SqlConnection(
 					System.Configuration.ConfigurationSettings.AppSettings["DBConnectionString"]);
 			
 				String strSQL = "SELECT * FROM CUSTOMERS";
@@ -191,14 +195,16 @@ namespace RalvaLio
 				// Close the DB Connection
     			myConnection.Close();
 				myConnection.Dispose();
-				// An empty table yields an empty collection. Null comes back only from the catch.
+				// An empty table yields an empty collection; an error goes on from the catch.
 				return objCustomers;
 			}
  			catch(Exception e)
 			{
-				// Any exception, from the connection, the query or a cast, returns null instead of
-				// a partial list.
-				return	null;
+				// Any exception, from the connection, the query or a cast, releases the connection
+				// and goes on to the caller as a SOAP fault instead of a partial list.
+				if(myConnection != null)
+					myConnection.Dispose();
+				throw;
 			}
 		}
 		#endregion
