@@ -1,4 +1,7 @@
+using System.Diagnostics;
+using System.IO;
 using System.Linq;
+using System.Net;
 using System.Net.Http;
 using System.Text;
 using System.Xml.Linq;
@@ -14,14 +17,19 @@ namespace RalvaLio.Tests
 		const string Url = "http://127.0.0.1:8088/ZALREREXNorhwindDataService.asmx";
 		static readonly XNamespace Data = "Customer-Data";
 
-		static XElement Call(string method, string parameters = "")
+		static HttpResponseMessage Post(string method, string parameters)
 		{
 			string envelope = "<soap:Envelope xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\"><soap:Body><"
 				+ method + " xmlns=\"http://tempuri.org/\">" + parameters + "</" + method + "></soap:Body></soap:Envelope>";
 			var request = new HttpRequestMessage(HttpMethod.Post, Url);
 			request.Content = new StringContent(envelope, Encoding.UTF8, "text/xml");
 			request.Headers.Add("SOAPAction", "\"http://tempuri.org/" + method + "\"");
-			HttpResponseMessage response = new HttpClient().Send(request);
+			return new HttpClient().Send(request);
+		}
+
+		static XElement Call(string method, string parameters = "")
+		{
+			HttpResponseMessage response = Post(method, parameters);
 			response.EnsureSuccessStatusCode();
 			XElement answer = XDocument.Load(response.Content.ReadAsStream()).Root.Elements().Single().Elements().Single();
 			Assert.Equal(method + "Response", answer.Name.LocalName);
@@ -57,6 +65,23 @@ namespace RalvaLio.Tests
 		public void GetCustomerOfAnUnknownOrMissingIdIsEmpty(string attribute)
 		{
 			Assert.True(GetCustomer(attribute).IsEmpty);
+		}
+
+		[Fact]
+		public void GetCustomerWithoutItsDatabaseIsAFault()
+		{
+			Process.Start("pkill", "-f stubs/sqlserver.py").WaitForExit();
+			try
+			{
+				HttpResponseMessage response = Post("GetCustomer", "<CustomerID xmlns=\"CustomerID-Data\" CustomerID=\"BERGS\"/>");
+				Assert.Equal(HttpStatusCode.InternalServerError, response.StatusCode);
+				Assert.Contains("<soap:Fault>", new StreamReader(response.Content.ReadAsStream()).ReadToEnd());
+			}
+			finally
+			{
+				// Starts the service anew, with the stand-in and a connection pool that knows no failure.
+				Process.Start(Path.Combine(System.AppContext.BaseDirectory, "../../../../start.sh")).WaitForExit();
+			}
 		}
 
 		[Fact]
