@@ -65,10 +65,7 @@ namespace RalvaLio
 			// Fixed ID, so this call only exercises GetCustomer for a single known record.
 			objCustomerID.CustomerID = "BERGS";
 
-			Customer  objCustomer = null;
-			objCustomer = GetCustomer(objCustomerID);
-
-			return objCustomer;
+			return GetCustomer(objCustomerID);
 
 		}
 
