@@ -87,7 +87,6 @@ namespace RalvaLio
 				Customer objCustomer = null;
 
 				// Get the DB Connection
-				Customers objCustomers = new Customers();
 				// The connection string is read from the DBConnectionString entry in the
 				// application settings on every call.
 				myConnection = new SqlConnection(
@@ -122,7 +121,6 @@ namespace RalvaLio
 						objCustomer.ContactTitle = (string) dr[3];
 						objCustomer.City         = (string) dr[5];
 						objCustomer.Phone        = (string) dr[9];
-						objCustomers.Add(objCustomer);
 					}
 				}
 				// Close the DB Connection
